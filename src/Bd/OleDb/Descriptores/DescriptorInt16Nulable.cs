@@ -1,0 +1,67 @@
+using System;
+using System.Data;
+using Dalrazo.Data.Bd.Expresiones;
+using Dalrazo.Data.Bd.Sentencias;
+
+namespace Dalrazo.Data.Bd.OleDb.Descriptores
+{
+    /// <summary>
+    /// Descriptor para el tipo nulable C# short?
+    /// </summary>
+    internal class DescriptorInt16Nulable : IDescriptorTipo
+    {
+        /// <summary>
+        /// Tipo al que está asociado el descriptor
+        /// </summary>
+        public Type Tipo
+        {
+            // This returns the non-nullable short type for short?.
+            get { return typeof(short); }
+        }
+
+        /// <summary>
+        /// Convierte una expresión de base de datos a valor en .NET
+        /// </summary>
+        /// <param name="p_valorBd">expresion con valor en base de datos</param>
+        /// <returns>expresion equivalente al valor en .NET</returns>
+        public IExpresion ComoValorNet(IExpresion p_valorBd)
+        {
+            // Null handling is delegated to DescriptorNulable. Convert.ToInt16 throws
+            // OverflowException outside the range -32768 to 32767.
+            return DescriptorNulable<short>.Convertir(p_valorBd, typeof(Convert).GetMethod("ToInt16", new[] { typeof(object) }));
+        }
+
+        /// <summary>
+        /// Convierte una dirección de una variable .NET a una expresión de base de datos
+        /// </summary>
+        /// <param name="p_valor">dirección de la variable .NET</param>
+        /// <returns>expresión</returns>
+        public IExpresion ComoValorBd(IDireccionable p_valor)
+        {
+            // The conversion of a short? to a database value is delegated to DescriptorNulable.
+            return DescriptorNulable<short>.ConvertirBd(p_valor);
+        }
+
+        /// <summary>
+        /// Sentencia de inicialización de un parámetro de base de datos asociado a un valor con el descriptor
+        /// </summary>
+        /// <param name="p_parametroBd">parametro al que hay que inicializar</param>
+        /// <param name="p_decorable">información adicional sobre el parámetro</param>
+        /// <returns>sentencia de inicialización del parámetro</returns>
+        public ISentencia InicializacionParametroBd(Variable p_parametroBd, IDecorable p_decorable)
+        {
+            // The parameter is declared as DbType.UInt16, which differs from the Int16 used by the
+            // non-nullable short descriptor.
+            return DescriptorTipoNumerico.InicializacionParametroBd(p_parametroBd, p_decorable, DbType.UInt16);
+        }
+
+        /// <summary>
+        /// Formato que hay que utilizar para un valor literal en código C#
+        /// </summary>
+        public string FormatoLiteral
+        {
+            // The literal is written as the plain integer text.
+            get { return "{0}"; }
+        }
+    }
+}

@@ -1,0 +1,66 @@
+using System;
+using System.Data;
+using Dalrazo.Data.Bd.Expresiones;
+using Dalrazo.Data.Bd.Sentencias;
+
+namespace Dalrazo.Data.Bd.OleDb.Descriptores
+{
+    /// <summary>
+    /// Descriptor para el tipo C# int
+    /// </summary>
+    internal class DescriptorInt32 : IDescriptorTipo
+    {
+        /// <summary>
+        /// Tipo al que está asociado el descriptor
+        /// </summary>
+        public Type Tipo
+        {
+            // Maps the descriptor to System.Int32.
+            get { return typeof(int); }
+        }
+
+        /// <summary>
+        /// Convierte una expresión de base de datos a valor en .NET
+        /// </summary>
+        /// <param name="p_valorBd">expresion con valor en base de datos</param>
+        /// <returns>expresion equivalente al valor en .NET</returns>
+        public IExpresion ComoValorNet(IExpresion p_valorBd)
+        {
+            // Convert.ToInt32 throws OverflowException if the database value does not fit in 32
+            // bits.
+            return Expresion.Llamada("ToInt32", typeof (Convert), p_valorBd);
+        }
+
+        /// <summary>
+        /// Convierte una dirección de una variable .NET a una expresión de base de datos
+        /// </summary>
+        /// <param name="p_valor">dirección de la variable .NET</param>
+        /// <returns>expresión</returns>
+        public IExpresion ComoValorBd(IDireccionable p_valor)
+        {
+            // The int is boxed to object for the parameter value.
+            return new ValorBoxing(p_valor);
+        }
+
+        /// <summary>
+        /// Sentencia de inicialización de un parámetro de base de datos asociado a un valor con el descriptor
+        /// </summary>
+        /// <param name="p_parametroBd">parametro al que hay que inicializar</param>
+        /// <param name="p_decorable">información adicional sobre el parámetro</param>
+        /// <returns>sentencia de inicialización del parámetro</returns>
+        public ISentencia InicializacionParametroBd(Variable p_parametroBd, IDecorable p_decorable)
+        {
+            // The parameter is declared as DbType.Int32, with shared numeric setup.
+            return DescriptorTipoNumerico.InicializacionParametroBd(p_parametroBd, p_decorable, DbType.Int32);
+        }
+
+        /// <summary>
+        /// Formato que hay que utilizar para un valor literal en código C#
+        /// </summary>
+        public string FormatoLiteral
+        {
+            // The literal is written as the plain integer text.
+            get { return "{0}"; }
+        }
+    }
+}
