@@ -22,8 +22,9 @@ namespace Dalrazo.Data
       static ConexionBd()
       {
          // Provider names are matched case-insensitively, so the "controlador" setting may use any
-         // casing. The dictionary starts empty and nothing in this constructor adds to it.
+         // casing. The managed Oracle driver is registered under the name UtilidadesConexion gives it.
          controladores = new Dictionary<string, Func<string, string, string, Action<string>, IDbConnection>>(StringComparer.OrdinalIgnoreCase);
+         controladores.Add("oramanagedda", ConexionOracleManagedDataAccess.Conectar);
 
          // With no providers the Aggregate below is never reached. Aggregate without a seed throws
          // on an empty sequence, so this guard must stay ahead of it.

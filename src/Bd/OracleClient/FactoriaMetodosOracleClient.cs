@@ -796,7 +796,7 @@ namespace Dalrazo.Data.Bd.OracleClient
 
         /// <summary>
         /// Builds a synchronous procedure call. It binds named parameters, executes, copies out
-        /// values back into out parameters, and returns the procedure's return value when the
+        /// values back into out and ref parameters, and returns the procedure's return value when the
         /// delegate is not void.
         /// </summary>
         private static MetodoDinamico CrearMetodoNonQuery(IDictionary<Type, IDescriptorTipo> p_tipos, string p_nombreFuncion, MethodInfo p_metodo, ParameterInfo[] p_parametros, Funcion.Config p_config)
@@ -807,7 +807,8 @@ namespace Dalrazo.Data.Bd.OracleClient
             var v_parametros = p_parametros.Skip(1).Select(p_parametro =>
                 new { Parametro = Expresion.Parametro(p_parametro), ParametroBd = new Variable(typeof(IDataParameter)), Descriptor = ObtenerDescriptor(p_tipos, p_parametro.ParameterType) }).ToArray();
 
-            var v_parametrosDeSalida = v_parametros.Where(p_parametro => p_parametro.Parametro.DeSalida);
+            // Output and input-output parameters are copied back to the caller after the call.
+            var v_parametrosDeSalida = v_parametros.Where(p_parametro => p_parametro.Parametro.DeSalida || p_parametro.Parametro.DeEntradaSalida);
 
             //Resultado del método
             Variable v_resultado = null;

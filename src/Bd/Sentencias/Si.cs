@@ -28,8 +28,8 @@ namespace Dalrazo.Data.Bd.Sentencias
                 // Realiza la carga de la expresión
                 condicion.Obtener(p_codigo);
 
-                // Salta al fin del bloque si la condición es verdadera
-                p_codigo.Emit(OpCodes.Brtrue, vaFin);
+                // Salta al fin del bloque si la condición es falsa
+                p_codigo.Emit(OpCodes.Brfalse, vaFin);
 
                 // Genera el bloque entonces
                 entonces.Generar(p_codigo);

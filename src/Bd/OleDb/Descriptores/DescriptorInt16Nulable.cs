@@ -50,9 +50,8 @@ namespace Dalrazo.Data.Bd.OleDb.Descriptores
         /// <returns>sentencia de inicialización del parámetro</returns>
         public ISentencia InicializacionParametroBd(Variable p_parametroBd, IDecorable p_decorable)
         {
-            // The parameter is declared as DbType.UInt16, which differs from the Int16 used by the
-            // non-nullable short descriptor.
-            return DescriptorTipoNumerico.InicializacionParametroBd(p_parametroBd, p_decorable, DbType.UInt16);
+            // The parameter is declared as DbType.Int16, the same as for short.
+            return DescriptorTipoNumerico.InicializacionParametroBd(p_parametroBd, p_decorable, DbType.Int16);
         }
 
         /// <summary>

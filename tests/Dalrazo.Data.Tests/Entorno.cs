@@ -1,0 +1,57 @@
+using System;
+using System.Collections.Specialized;
+using System.Configuration;
+using System.Data;
+using System.Diagnostics;
+using System.IO;
+using System.Reflection;
+using MySqlConnector;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Dalrazo.Data.Tests
+{
+    /// <summary> Cuenta y base de datos de las pruebas (App.config), y ayudas comunes. </summary>
+    public static class Entorno
+    {
+        public static readonly string Usuario = ConfigurationManager.AppSettings["usuario"];
+        public static readonly string Password = ConfigurationManager.AppSettings["password"];
+        public static readonly string Bd = ConfigurationManager.AppSettings["bd"];
+
+        /// <summary> Conexión de MySqlConnector a la misma base de datos (servidor:puerto/base de datos). </summary>
+        public static IDbConnection ConexionMySql()
+        {
+            var v_partes = Bd.Split(':', '/');
+            return new MySqlConnection($"Server={v_partes[0]};Port={v_partes[1]};Database={v_partes[2]};User ID={Usuario};Password={Password}");
+        }
+
+        /// <summary> Cambia un ajuste de la aplicación; null lo quita. </summary>
+        public static void Configurar(string p_clave, string p_valor)
+        {
+            var v_ajustes = ConfigurationManager.AppSettings;
+            typeof(NameObjectCollectionBase).GetProperty("IsReadOnly", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(v_ajustes, false);
+            if (p_valor == null)
+                v_ajustes.Remove(p_clave);
+            else
+                v_ajustes[p_clave] = p_valor;
+        }
+
+        /// <summary> Ejecuta la acción y devuelve lo que escribe en la traza. </summary>
+        public static string Traza(Action p_accion)
+        {
+            var v_texto = new StringWriter();
+            var v_escucha = new TextWriterTraceListener(v_texto);
+            Trace.Listeners.Add(v_escucha);
+            try
+            {
+                p_accion();
+            }
+            finally
+            {
+                Trace.Listeners.Remove(v_escucha);
+            }
+            return v_texto.ToString();
+        }
+    }
+}
