@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Specialized;
 using System.Configuration;
 using System.Data;
 using System.Diagnostics;
@@ -26,15 +25,14 @@ namespace Dalrazo.Data.Tests
             return new MySqlConnection($"Server={v_partes[0]};Port={v_partes[1]};Database={v_partes[2]};User ID={Usuario};Password={Password}");
         }
 
-        /// <summary> Cambia un ajuste de la aplicación; null lo quita. </summary>
+        /// <summary> Cambia un ajuste de la aplicación en la configuración que Mono guarda ya leída; null lo quita. </summary>
         public static void Configurar(string p_clave, string p_valor)
         {
-            var v_ajustes = ConfigurationManager.AppSettings;
-            typeof(NameObjectCollectionBase).GetProperty("IsReadOnly", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(v_ajustes, false);
-            if (p_valor == null)
-                v_ajustes.Remove(p_clave);
-            else
-                v_ajustes[p_clave] = p_valor;
+            var v_sistema = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+            var v_ajustes = ((Configuration)v_sistema.GetType().GetProperty("Configuration", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(v_sistema)).AppSettings.Settings;
+            v_ajustes.Remove(p_clave);
+            if (p_valor != null)
+                v_ajustes.Add(p_clave, p_valor);
         }
 
         /// <summary> Ejecuta la acción y devuelve lo que escribe en la traza. </summary>
