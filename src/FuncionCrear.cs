@@ -132,7 +132,7 @@ namespace Dalrazo.Data
         /// <summary>
         /// Crea con la factoría de la conexión el delegado de tipo p_tipoDelegado (transacción y texto sql) que lee las filas de la consulta.
         /// </summary>
-        public static Delegate CrearSql<TResultado>(IDbConnection p_conexion, Delegate p_sql, Type p_tipoDelegado, Config p_config)
+        private static Delegate CrearSql<TResultado>(IDbConnection p_conexion, Delegate p_sql, Type p_tipoDelegado, Config p_config)
         {
             var v_tipoConexion = p_conexion.GetType().FullName;
             var v_factoria = p_conexion is OracleConnection

@@ -16,9 +16,10 @@ namespace Dalrazo.Data.Tests
         }
 
         [Nombre("sumar")]
+        [return: NUMBER(10)]
         public delegate int Sumar(IDbTransaction p_transaccion, int p_a, int p_b);
 
-        public delegate void calcular(IDbTransaction p_transaccion, string p_nombre, short? p_corto, out string p_saludo, ref int? p_doble, out DateTime? p_fecha);
+        public delegate void calcular(IDbTransaction p_transaccion, string p_nombre, [NUMBER(5)] short? p_corto, [VARCHAR2(64)] out string p_saludo, ref int? p_doble, out DateTime? p_fecha);
 
         public delegate void fallar(IDbTransaction p_transaccion);
 
