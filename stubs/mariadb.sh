@@ -7,11 +7,11 @@ if ! command -v mysqld_safe >/dev/null; then
   apt-get update
   DEBIAN_FRONTEND=noninteractive apt-get install -y mariadb-server
 fi
-if ! mysqladmin ping --silent 2>/dev/null; then
+if ! mysqladmin ping --silent >/dev/null 2>&1; then
   mkdir -p /run/mysqld
   chown mysql:mysql /run/mysqld
   mysqld_safe >/dev/null 2>&1 &
-  for i in $(seq 60); do mysqladmin ping --silent 2>/dev/null && break; sleep 1; done
+  for i in $(seq 60); do mysqladmin ping --silent >/dev/null 2>&1 && break; sleep 1; done
 fi
 mysql <<'SQL'
 CREATE DATABASE IF NOT EXISTS dalrazo;
