@@ -100,13 +100,13 @@ namespace Dalrazo.Data.Tests
         public void ConsultaSqlSustituyeLosParametrosEscapados(string p_factoria)
         {
             var v_conexion = Conexion(p_factoria);
-            var v_clientes = Funcion.CrearSql<IEnumerable<ICliente>, string, int>(v_conexion, (p_nombre, p_desde) => "SELECT ID, NOMBRE, ALTA FROM cliente WHERE NOMBRE <> @p_nombre AND ID >= @p_desde ORDER BY ID");
+            var v_clientes = Funcion.CrearSql<IEnumerable<ICliente>, string, DateTime>(v_conexion, (p_nombre, p_desde) => "SELECT ID, NOMBRE, ALTA FROM cliente WHERE NOMBRE <> @p_nombre AND ALTA >= @p_desde ORDER BY ID");
             var v_registros = Funcion.CrearSql<IEnumerable<IDataRecord>, string, int>(v_conexion, (p_nombre, p_desde) => "SELECT NOMBRE FROM cliente WHERE NOMBRE = @p_nombre AND ID >= @p_desde");
 
-            var v_ids = v_conexion.Ejecutar(p_transaccion => v_clientes(p_transaccion, "O'Brien", 1).Select(p => p.ID).ToArray());
+            var v_ids = v_conexion.Ejecutar(p_transaccion => v_clientes(p_transaccion, "O'Brien", new DateTime(2024, 1, 15, 10, 30, 0)).Select(p => p.ID).ToArray());
             var v_nombres = v_conexion.Ejecutar(p_transaccion => v_registros(p_transaccion, "O'Brien", 1).Select(p => p.GetString(0)).ToArray());
 
-            Assert.Equal(new[] { 1, 3 }, v_ids);
+            Assert.Equal(new[] { 1 }, v_ids);
             Assert.Equal(new[] { "O'Brien" }, v_nombres);
         }
     }
