@@ -52,7 +52,9 @@ namespace Dalrazo.Data
             string nombreGestor = ObtenerNombreRecurso(p_funcion);
             ResourceManager recurso;
             // Managers are cached by resource name only. The first assembly that asks for a name
-            // decides which manifest that name reads from, for every later call.
+            // decides which manifest that name reads from, for every later call. The cache is
+            // shared by all threads, so it is read and filled under its lock.
+            lock (recursos)
             if (!recursos.TryGetValue(nombreGestor, out recurso))
             {
                string namespaceActual = p_ensamblado.GetName().Name;

@@ -110,6 +110,7 @@ namespace Dalrazo.Data
             var v_sql = parametroNombradoSql.Replace(p_sql, v_match =>
             {
                 var v_indice = Array.FindIndex(p_parametros, p => p.Name == v_match.Groups[1].Value);
+                if (v_indice < 0) throw new InvalidOperationException(string.Format("El texto sql nombra {0}, que no es un parámetro de la función", v_match.Value));
                 var v_parametroValor = p_args[v_indice];
                 var v_parametroTipo = p_parametros[v_indice].ParameterType;
                 Func<object, string> v_funcionEscapaSql;

@@ -72,15 +72,17 @@ namespace Dalrazo.Data.Tests
         [InlineData(typeof(Bd.OracleClient.OleDbCommandExtensions))]
         public void ParametrosNombradosPasanAPosicionales(Type p_extensiones)
         {
-            var v_comando = new MySqlCommand("SELECT @x, @y, @x, @z");
+            var v_comando = new MySqlCommand("SELECT @x, @y, @x, @z, 'a@b' INTO @s");
             v_comando.Parameters.AddWithValue("x", 1);
             v_comando.Parameters.AddWithValue("y", "b");
+            var v_salida = v_comando.Parameters.Add(new MySqlParameter("s", null) { Direction = ParameterDirection.Output });
 
             p_extensiones.GetMethod("ConvertNamedParametersToPositionalParameters").Invoke(null, new object[] { v_comando });
 
-            Assert.Equal("SELECT ?, ?, ?, ?", v_comando.CommandText);
-            Assert.Equal(new object[] { 1, "b", 1 }, v_comando.Parameters.Cast<MySqlParameter>().Select(p => p.Value));
-            Assert.Equal(new[] { "@parameter0", "@parameter1", "@parameter2" }, v_comando.Parameters.Cast<MySqlParameter>().Select(p => p.ParameterName));
+            Assert.Equal("SELECT ?, ?, ?, @z, 'a@b' INTO ?", v_comando.CommandText);
+            Assert.Equal(new object[] { 1, "b", 1, null }, v_comando.Parameters.Cast<MySqlParameter>().Select(p => p.Value));
+            Assert.Equal(new[] { "@parameter0", "@parameter1", "@parameter2", "s" }, v_comando.Parameters.Cast<MySqlParameter>().Select(p => p.ParameterName));
+            Assert.Same(v_salida, v_comando.Parameters[3]);
         }
     }
 }

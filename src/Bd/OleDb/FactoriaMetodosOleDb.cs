@@ -408,7 +408,7 @@ namespace Dalrazo.Data.Bd.OleDb
 			MetodoDinamico v_metodoDinamico = null;
 			
 			CrearTipoElemento(v_modulo, p_tipoDelegado, p_tipoResultado, p_config, p_tipoElemento =>
-				CrearTipoEnumeradorSql(p_tipos, v_modulo, v_nombreFuncion, p_sql, p_tipoDelegado, p_parametros, p_tipoResultado, p_tipoElemento, p_tipoEnumerador => {
+				CrearTipoEnumeradorSql(p_tipos, v_modulo, v_nombreFuncion, p_sql, p_tipoDelegado, p_parametros, p_tipoResultado, p_tipoElemento, p_config, p_tipoEnumerador => {
 					// Método dinámico que sobrecarga al método del delegado usado para llamar a la función.
 					ParametroTransaccion v_excluido = new ParametroTransaccion();
 					// As in the stored procedure path, the transaction placeholder replaces the
@@ -431,7 +431,7 @@ namespace Dalrazo.Data.Bd.OleDb
 			return v_metodoDinamico;
 		}
 		// Metodo CrearTipoEnumeradorSql
-		private static void CrearTipoEnumeradorSql(IDictionary<Type, IDescriptorTipo> p_tipos, Modulo p_modulo, string p_nombreFuncion, Delegate p_sql, Type p_tipoDelegado, ParameterInfo[] p_parametros, Type p_tipoResultado, Type p_tipoElemento, Action<Type> p_callback)
+		private static void CrearTipoEnumeradorSql(IDictionary<Type, IDescriptorTipo> p_tipos, Modulo p_modulo, string p_nombreFuncion, Delegate p_sql, Type p_tipoDelegado, ParameterInfo[] p_parametros, Type p_tipoResultado, Type p_tipoElemento, Funcion.Config p_config, Action<Type> p_callback)
 		{
 			// The same combined enumerable and enumerator layout as the stored procedure path is
 			// used for free SQL queries.
@@ -486,7 +486,7 @@ namespace Dalrazo.Data.Bd.OleDb
 			// Propiedad Current de IEnumerator<TElemento>
 			v_enumerador.Insertar(new Propiedad("Current", PropertyAttributes.None, new Metodo("get_Current", MethodAttributes.Private | MethodAttributes.Final | MethodAttributes.Virtual | MethodAttributes.HideBySig | MethodAttributes.VtableLayoutMask | MethodAttributes.SpecialName, v_tipoElemento, DefinicionParametroMetodo.ParametrosVacios, p_this => Sentencia.Return(Expresion.Campo(p_this, v_current))).Sobrecarga(v_interfazEnumerador.GetProperty("Current").GetGetMethod())));
 			// Método __IEnumerator_MoveNext
-			CrearMetodo__IEnumerator_MoveNextSql(p_tipos, p_nombreFuncion, p_tipoResultado, p_parametros, p_sql, p_tipoElemento, v_enumerador, v_campos, v_estado, v_current, v_comando, v_dataReader);
+			CrearMetodo__IEnumerator_MoveNextSql(p_tipos, p_nombreFuncion, p_tipoResultado, p_parametros, p_sql, p_tipoElemento, v_enumerador, v_campos, v_estado, v_current, v_comando, v_dataReader, p_config);
 			// Método GetEnumerator
 			v_enumerador.Insertar(new Metodo("GetEnumerator", MethodAttributes.FamANDAssem | MethodAttributes.Family | MethodAttributes.Final | MethodAttributes.Virtual | MethodAttributes.HideBySig | MethodAttributes.VtableLayoutMask, typeof(IEnumerator), DefinicionParametroMetodo.ParametrosVacios, p_this => Sentencia.Luego(
 				Sentencia.Throw(Expresion.Instancia(typeof(NotSupportedException)))
@@ -514,7 +514,7 @@ namespace Dalrazo.Data.Bd.OleDb
 		}
 		
 		// Metodo CrearMetodo__IEnumerator_MoveNextSql
-		private static void CrearMetodo__IEnumerator_MoveNextSql(IDictionary<Type, IDescriptorTipo> p_tipos, string p_nombreFuncion, Type p_tipoResultado, ParameterInfo[] p_parametros, Delegate p_sql, Type p_tipoElemento, Tipo p_enumerador, Campo[] p_campos, Campo p_estado, Campo p_current, Campo p_comando, Campo p_dataReader)
+		private static void CrearMetodo__IEnumerator_MoveNextSql(IDictionary<Type, IDescriptorTipo> p_tipos, string p_nombreFuncion, Type p_tipoResultado, ParameterInfo[] p_parametros, Delegate p_sql, Type p_tipoElemento, Tipo p_enumerador, Campo[] p_campos, Campo p_estado, Campo p_current, Campo p_comando, Campo p_dataReader, Funcion.Config p_config)
 		{
 			// Declaración de variables auxiliares
 			Variable v_comando                   = new Variable(typeof(IDbCommand));
@@ -536,7 +536,7 @@ namespace Dalrazo.Data.Bd.OleDb
 			Variable v_resultado                 = new Variable(typeof(bool));
 
 			// Unlike the stored procedure path, reader and execution errors here propagate
-			// unwrapped and the header lines are always traced.
+			// unwrapped.
 			p_enumerador.Insertar(new Metodo("MoveNext", MethodAttributes.FamANDAssem | MethodAttributes.Family | MethodAttributes.Final | MethodAttributes.Virtual | MethodAttributes.HideBySig | MethodAttributes.VtableLayoutMask, typeof(bool), DefinicionParametroMetodo.ParametrosVacios, p_this => {
 				// Preparación del comando con la sentencia sql
 				ISentencia v_preparacion = Sentencia.Luego(
@@ -585,8 +585,8 @@ namespace Dalrazo.Data.Bd.OleDb
 				
 				// Ejecución del comando
 				ISentencia v_ejecucion = Sentencia.Luego(
-					Sentencia.Luego(
-						Sentencia.Luego(
+					Sentencia.LuegoSi(
+						Sentencia.LuegoSi(
 							Sentencia.Luego(
 								Sentencia.Luego(
 									Sentencia.Luego(
@@ -609,11 +609,13 @@ namespace Dalrazo.Data.Bd.OleDb
 								)
 								, Sentencia.Asignacion(v_crono, Expresion.Llamada("StartNew", typeof(Stopwatch)))
 							)
-							, Sentencia.Llamada("WriteLine", typeof(Trace), Expresion.Texto(string.Format("    {0}"
+							, p_config.Traza
+							, () => Sentencia.Llamada("WriteLine", typeof(Trace), Expresion.Texto(string.Format("    {0}"
 								, v_propiedades.Select(p_propiedad => p_propiedad.Name).Aggregate((a, b) => a + "\t" + b)
 							)))
 						)
-						, Sentencia.Llamada("WriteLine", typeof(Trace), Expresion.Texto(string.Format("    {0}"
+						, p_config.Traza
+						, () => Sentencia.Llamada("WriteLine", typeof(Trace), Expresion.Texto(string.Format("    {0}"
 							, v_propiedades.Select(p_propiedad => new string('-', p_propiedad.Name.Length)).Aggregate((a, b) => a + "\t" + b)
 						)))
 					)
@@ -635,8 +637,8 @@ namespace Dalrazo.Data.Bd.OleDb
 					, Sentencia.Si(Expresion.No(v_resultado), Sentencia.Return(Expresion.Entero(0)))
 				);
 				
-				// This trace line reads every column of the current row and is emitted for every
-				// row, regardless of configuration.
+				// This trace line reads every column of the current row. Like the header lines, it
+				// is emitted only when the configuration traces.
 				ISentencia v_traza = Sentencia.Llamada("WriteLine", typeof(Trace), Expresion.Llamada("Format", typeof(string)
 					, Expresion.Propiedad("InvariantCulture", typeof(CultureInfo))
 					, Expresion.Texto(string.Format("    {0}", v_propiedades.Select((p_propiedad, p_indice) => "{" + p_indice + "}").Aggregate((a, b) => a + "\t" + b)))
@@ -649,7 +651,7 @@ namespace Dalrazo.Data.Bd.OleDb
 				return Sentencia.Luego(
 					Sentencia.LuegoSi(
 						Sentencia.LuegoSi(
-							Sentencia.Luego(v_lectura, v_traza)
+							Sentencia.LuegoSi(v_lectura, p_config.Traza, () => v_traza)
 							, p_tipoResultado != typeof(IEnumerable<Funcion.IProxyDataRecord>)
 							, () => Sentencia.Asignacion(Expresion.Campo(p_this, p_current), Expresion.Instancia(p_tipoElemento, v_propiedades.Select((p_propiedad, p_indice) => new { Descriptor = ObtenerDescriptor(p_tipos, p_propiedad.PropertyType), Posicion = p_indice } ).ToArray().Select(p_propiedad => Expresion.ComoValorNet(Expresion.Llamada(v_dataReader, "get_Item", typeof(IDataRecord), Expresion.Entero(p_propiedad.Posicion)), p_propiedad.Descriptor)).ToArray()))
 						)

@@ -35,10 +35,17 @@ namespace Dalrazo.Data.Bd.OleDb
                     // be stored as "x" to match "@x". The first parameter with that name wins.
                     var parametro =
                         p_comando.Parameters.OfType<IDbDataParameter>().FirstOrDefault(a => "@" + a.ParameterName == match.Groups[1].Value);
-                    // A name with no matching parameter still becomes '?', but no positional
-                    // parameter is added for it.
+                    // A name with no matching parameter is left as it is, with no positional
+                    // parameter for it.
                     if (parametro == null)
                     {
+                        return match.Value;
+                    }
+                    // An output or input-output parameter is moved itself, so that the caller's
+                    // object receives the value that the command returns.
+                    if (parametro.Direction != ParameterDirection.Input)
+                    {
+                        v_nuevosParametros.Add(parametro);
                         return "?";
                     }
                     var parametroNuevo = p_comando.CreateParameter();
@@ -55,8 +62,8 @@ namespace Dalrazo.Data.Bd.OleDb
                     return "?";
                 }
                 );
-            // From here on, the command holds only the copies, in textual order. The original
-            // named parameters are gone.
+            // From here on, the command holds only the positional parameters, in textual order:
+            // copies of the input ones, and the output ones themselves.
             p_comando.Parameters.Clear();
             foreach (var v_parametroNuevo in v_nuevosParametros)
             {

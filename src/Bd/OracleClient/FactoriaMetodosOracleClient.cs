@@ -609,7 +609,7 @@ namespace Dalrazo.Data.Bd.OracleClient
                                 Sentencia.Return(Expresion.Campo(p_this, v_current)))
                                 .Sobrecarga(v_interfazEnumerator.GetProperty("Current").GetGetMethod())));
 
-            CrearMetodo__IEnumerator_MoveNextSql(p_tipos, p_nombreFuncion, p_tipoResultado, p_parametros, p_tipoElemento, v_enumerador, v_campos, v_estado, v_current, v_comando, v_dataReader);
+            CrearMetodo__IEnumerator_MoveNextSql(p_tipos, p_nombreFuncion, p_tipoResultado, p_parametros, p_tipoElemento, v_enumerador, v_campos, v_estado, v_current, v_comando, v_dataReader, p_config);
 
             v_enumerador.Insertar(
                 new Metodo("GetEnumerator",
@@ -666,7 +666,7 @@ namespace Dalrazo.Data.Bd.OracleClient
         /// Generates MoveNext for SQL text. Field 1 holds the query and fields 2..n hold the bind
         /// values.
         /// </summary>
-        private static void CrearMetodo__IEnumerator_MoveNextSql(IDictionary<Type, IDescriptorTipo> p_tipos, string p_nombreFuncion, Type p_tipoResultado, ParameterInfo[] p_parametros, Type p_tipoElemento, Tipo p_enumerador, Campo[] p_campos, Campo p_estado, Campo p_current, Campo p_comando, Campo p_dataReader)
+        private static void CrearMetodo__IEnumerator_MoveNextSql(IDictionary<Type, IDescriptorTipo> p_tipos, string p_nombreFuncion, Type p_tipoResultado, ParameterInfo[] p_parametros, Type p_tipoElemento, Tipo p_enumerador, Campo[] p_campos, Campo p_estado, Campo p_current, Campo p_comando, Campo p_dataReader, Funcion.Config p_config)
         {
             var v_comando = new Variable(typeof(IDbCommand));
             var v_transaccion = new Variable(typeof(IDbTransaction));
@@ -694,13 +694,13 @@ namespace Dalrazo.Data.Bd.OracleClient
                         Sentencia.Luego(
                           Sentencia.LuegoSi(
                             Sentencia.LuegoSi(
-                              Sentencia.Luego(
+                              Sentencia.LuegoSi(
                                 Sentencia.Luego(
                                   Sentencia.Luego(
                                     Sentencia.Si(Expresion.Igual(Expresion.Campo(p_this, p_estado), Expresion.Entero(0)),
                                       Sentencia.Luego(
-                                        Sentencia.Luego(
-                                          Sentencia.Luego(
+                                        Sentencia.LuegoSi(
+                                          Sentencia.LuegoSi(
                                             Sentencia.Luego(
                                               Sentencia.Luego(
                                                 Sentencia.Luego(
@@ -753,9 +753,11 @@ namespace Dalrazo.Data.Bd.OracleClient
                                                   Sentencia.Asignacion(v_dataReader, Expresion.Llamada(v_comando, "ExecuteReader", typeof(IDbCommand)))),
                                                 Sentencia.Asignacion(Expresion.Campo(p_this, p_dataReader), v_dataReader)),
                                               Sentencia.Asignacion(v_crono, Expresion.Llamada("StartNew", typeof(Stopwatch)))),
-                                            Sentencia.Llamada("WriteLine", typeof(Trace),
+                                            p_config.Traza,
+                                            () => Sentencia.Llamada("WriteLine", typeof(Trace),
                                               Expresion.Texto(string.Format("    {0}", v_propiedades.Select((propertyInfo, index) => propertyInfo.Name).Aggregate((a, b) => a + "\t" + b))))),
-                                          Sentencia.Llamada("WriteLine", typeof(Trace),
+                                          p_config.Traza,
+                                          () => Sentencia.Llamada("WriteLine", typeof(Trace),
                                             Expresion.Texto(string.Format("    {0}", v_propiedades.Select((propertyInfo, index) => new string('-', propertyInfo.Name.Length)).Aggregate((a, b) => a + "\t" + b))))),
                                         Sentencia.Asignacion(Expresion.Campo(p_this, p_estado), Expresion.Entero(1))),
                                       Sentencia.Luego(
@@ -763,7 +765,8 @@ namespace Dalrazo.Data.Bd.OracleClient
                                         Sentencia.Asignacion(v_dataReader, Expresion.Campo(p_this, p_dataReader)))),
                                     Sentencia.Asignacion(v_resultado, Expresion.Llamada(Expresion.Campo(p_this, p_dataReader), "Read", typeof(IDataReader)))),
                                   Sentencia.Si(Expresion.No(v_resultado), Sentencia.Return(Expresion.Entero(0)))),
-                                Sentencia.Llamada("WriteLine", typeof(Trace),
+                                p_config.Traza,
+                                () => Sentencia.Llamada("WriteLine", typeof(Trace),
                                   Expresion.Llamada("Format", typeof(string),
                                     Expresion.Propiedad("InvariantCulture", typeof(CultureInfo)),
                                     Expresion.Texto(string.Format("    {0}", v_propiedades.Select((propertyInfo, index) => "{" + index + "}").Aggregate((a, b) => a + "\t" + b))),

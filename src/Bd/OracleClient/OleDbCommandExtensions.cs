@@ -7,9 +7,8 @@ namespace Dalrazo.Data.Bd.OracleClient
     public static class OleDbCommandExtensions
     {
         /// <summary>
-        /// Every match of @ followed by word characters becomes ?, even when no parameter has that
-        /// name; a parameter is added only for names that match, so such tokens get a ? with no
-        /// parameter behind it.
+        /// Every match of @ followed by word characters that names a parameter becomes ?; a token
+        /// that names no parameter is left as it is.
         /// </summary>
         public static void ConvertNamedParametersToPositionalParameters(this IDbCommand command)
         {
@@ -24,8 +23,15 @@ namespace Dalrazo.Data.Bd.OracleClient
                     // Find the original parameter in the command parameters collection
                     IDbDataParameter originalParameter = command.Parameters.OfType<IDbDataParameter>().FirstOrDefault(a => "@" + a.ParameterName == match.Groups[1].Value);
 
-                    // If the original parameter was found, create a new positional parameter for it
-                    if (originalParameter != null)
+                    // A token that names no parameter stays in the text
+                    if (originalParameter == null)
+                        return match.Value;
+
+                    // An output or input-output parameter is moved itself, so the caller's object receives its value
+                    if (originalParameter.Direction != ParameterDirection.Input)
+                        newParameters.Add(originalParameter);
+                    // Otherwise create a new positional parameter for it
+                    else
                     {
                         // The count is read before the add, so the first copy is @parameter0, then
                         // @parameter1.
@@ -47,7 +53,7 @@ namespace Dalrazo.Data.Bd.OracleClient
                     return "?";
                 });
 
-            // Clear the original parameters and add the new positional parameters
+            // Clear the original parameters and add the positional parameters
             command.Parameters.Clear();
             // Positional binding follows collection order, so copies must be added in the order
             // they appear in the text.

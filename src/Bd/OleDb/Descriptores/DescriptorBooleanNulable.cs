@@ -15,8 +15,8 @@ namespace Dalrazo.Data.Bd.OleDb.Descriptores
         /// </summary>
         public Type Tipo
         {
-            // This returns the non-nullable Boolean type even though the descriptor handles bool?.
-            get { return typeof(Boolean); }
+            // This returns the nullable type bool? that the descriptor handles.
+            get { return typeof(Boolean?); }
         }
 
         /// <summary>

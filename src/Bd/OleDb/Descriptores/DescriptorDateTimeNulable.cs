@@ -15,9 +15,8 @@ namespace Dalrazo.Data.Bd.OleDb.Descriptores
         /// </summary>
         public Type Tipo
         {
-            // This returns the non-nullable DateTime type even though the descriptor handles
-            // DateTime?.
-            get { return typeof(DateTime); }
+            // This returns the nullable type DateTime? that the descriptor handles.
+            get { return typeof(DateTime?); }
         }
 
         /// <summary>

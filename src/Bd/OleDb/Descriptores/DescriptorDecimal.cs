@@ -49,9 +49,9 @@ namespace Dalrazo.Data.Bd.OleDb.Descriptores
         /// <returns>sentencia de inicialización del parámetro</returns>
         public ISentencia InicializacionParametroBd(Variable p_parametroBd, IDecorable p_decorable)
         {
-            // The parameter is declared as DbType.Double rather than Decimal. Shared numeric setup
-            // is applied using the decorable's metadata.
-            return DescriptorTipoNumerico.InicializacionParametroBd(p_parametroBd, p_decorable, DbType.Double);
+            // The parameter is declared as DbType.Decimal, so the value keeps its exact digits. Shared
+            // numeric setup is applied using the decorable's metadata.
+            return DescriptorTipoNumerico.InicializacionParametroBd(p_parametroBd, p_decorable, DbType.Decimal);
         }
 
         /// <summary>

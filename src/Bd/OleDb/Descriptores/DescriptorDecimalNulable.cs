@@ -15,8 +15,8 @@ namespace Dalrazo.Data.Bd.OleDb.Descriptores
         /// </summary>
         public Type Tipo
         {
-            // This returns the non-nullable decimal type for decimal?.
-            get { return typeof(decimal); }
+            // This returns the nullable type decimal? that the descriptor handles.
+            get { return typeof(decimal?); }
         }
 
         /// <summary>
@@ -50,9 +50,9 @@ namespace Dalrazo.Data.Bd.OleDb.Descriptores
         /// <returns>sentencia de inicialización del parámetro</returns>
         public ISentencia InicializacionParametroBd(Variable p_parametroBd, IDecorable p_decorable)
         {
-            // The parameter is declared as DbType.Double, matching the non-nullable decimal
+            // The parameter is declared as DbType.Decimal, matching the non-nullable decimal
             // descriptor.
-            return DescriptorTipoNumerico.InicializacionParametroBd(p_parametroBd, p_decorable, DbType.Double);
+            return DescriptorTipoNumerico.InicializacionParametroBd(p_parametroBd, p_decorable, DbType.Decimal);
         }
 
         /// <summary>

@@ -15,8 +15,8 @@ namespace Dalrazo.Data.Bd.OleDb.Descriptores
         /// </summary>
         public Type Tipo
         {
-            // This returns the non-nullable double type for double?.
-            get { return typeof(double); }
+            // This returns the nullable type double? that the descriptor handles.
+            get { return typeof(double?); }
         }
 
         /// <summary>

@@ -15,8 +15,8 @@ namespace Dalrazo.Data.Bd.OleDb.Descriptores
         /// </summary>
         public Type Tipo
         {
-            // This returns the non-nullable short type for short?.
-            get { return typeof(short); }
+            // This returns the nullable type short? that the descriptor handles.
+            get { return typeof(short?); }
         }
 
         /// <summary>

@@ -15,8 +15,8 @@ namespace Dalrazo.Data.Bd.OleDb.Descriptores
         /// </summary>
         public Type Tipo
         {
-            // This returns the non-nullable int type for int?.
-            get { return typeof(int); }
+            // This returns the nullable type int? that the descriptor handles.
+            get { return typeof(int?); }
         }
 
         /// <summary>

@@ -15,8 +15,8 @@ namespace Dalrazo.Data.Bd.OleDb.Descriptores
         /// </summary>
         public Type Tipo
         {
-            // This returns the non-nullable long type for long?.
-            get { return typeof(long); }
+            // This returns the nullable type long? that the descriptor handles.
+            get { return typeof(long?); }
         }
 
         /// <summary>

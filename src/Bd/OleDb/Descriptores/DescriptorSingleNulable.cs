@@ -15,8 +15,8 @@ namespace Dalrazo.Data.Bd.OleDb.Descriptores
         /// </summary>
         public Type Tipo
         {
-            // This returns the non-nullable float type for float?.
-            get { return typeof(float); }
+            // This returns the nullable type float? that the descriptor handles.
+            get { return typeof(float?); }
         }
 
         /// <summary>

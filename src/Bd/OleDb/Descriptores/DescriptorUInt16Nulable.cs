@@ -15,8 +15,8 @@ namespace Dalrazo.Data.Bd.OleDb.Descriptores
         /// </summary>
         public Type Tipo
         {
-            // This returns the non-nullable ushort type for ushort?.
-            get { return typeof(ushort); }
+            // This returns the nullable type ushort? that the descriptor handles.
+            get { return typeof(ushort?); }
         }
 
         /// <summary>

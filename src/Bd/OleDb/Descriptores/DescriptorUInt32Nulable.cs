@@ -15,8 +15,8 @@ namespace Dalrazo.Data.Bd.OleDb.Descriptores
         /// </summary>
         public Type Tipo
         {
-            // This returns the non-nullable uint type for uint?.
-            get { return typeof(uint); }
+            // This returns the nullable type uint? that the descriptor handles.
+            get { return typeof(uint?); }
         }
 
         /// <summary>

@@ -15,8 +15,8 @@ namespace Dalrazo.Data.Bd.OleDb.Descriptores
         /// </summary>
         public Type Tipo
         {
-            // This returns the non-nullable ulong type for ulong?.
-            get { return typeof(ulong); }
+            // This returns the nullable type ulong? that the descriptor handles.
+            get { return typeof(ulong?); }
         }
 
         /// <summary>
