@@ -36,10 +36,10 @@ namespace Dalrazo.Data.Bd.OleDb.Descriptores
         /// <returns>sentencia de inicialización del parámetro</returns>
         public ISentencia InicializacionParametroBd(Variable p_parametroBd, IDecorable p_decorable)
         {
-            // A value of 3 assigned to DbType is DbType.Boolean.
+            // The parameter is declared as DbType.Boolean.
             return Sentencia.Asignacion(
                 Expresion.Propiedad(p_parametroBd, "DbType", typeof (IDataParameter)),
-                Expresion.Entero(3)
+                Expresion.Entero((int)DbType.Boolean)
                 );
         }
 

@@ -37,10 +37,10 @@ namespace Dalrazo.Data.Bd.OleDb.Descriptores
         /// <returns>sentencia de inicialización del parámetro</returns>
         public ISentencia InicializacionParametroBd(Variable p_parametroBd, IDecorable p_decorable)
         {
-            //parametro.DbType=6
+            //parametro.DbType=DbType.DateTime
             return Sentencia.Asignacion(
                 Expresion.Propiedad(p_parametroBd, "DbType", typeof(IDataParameter)),
-                Expresion.Entero(6)
+                Expresion.Entero((int)DbType.DateTime)
                 );
         }
 

@@ -38,11 +38,11 @@ namespace Dalrazo.Data.Bd.OleDb.Descriptores
         /// <returns>sentencia de inicialización del parámetro</returns>
         public ISentencia InicializacionParametroBd(Variable p_parametroBd, IDecorable p_decorable)
         {
-            //parametro.DbType=16
+            //parametro.DbType=DbType.String
             ISentencia sentencia =
                 Sentencia.Asignacion(
                     Expresion.Propiedad(p_parametroBd, "DbType", typeof (IDataParameter)),
-                    Expresion.Entero(16)
+                    Expresion.Entero((int)DbType.String)
                     );
             // Size is set only when the member carries a SizeAttribute. Without one, the parameter
             // size is left to the provider.
@@ -58,7 +58,7 @@ namespace Dalrazo.Data.Bd.OleDb.Descriptores
                         )
                     );
             }
-            // A value of 16 is DbType.String. The statement returned is either that single
+            // The statement returned is either that single
             // assignment or both assignments.
             return sentencia;
         }
