@@ -39,8 +39,8 @@ namespace Dalrazo.Data
                 throw new ArgumentNullException(nameof(p_accion));
             // This is true when the caller already opened the connection. In that case the caller
             // owns it and it is left open afterwards.
-            bool esVolatil = (p_conexion.State & ConnectionState.Open) == ConnectionState.Open;
-            if (!esVolatil)
+            bool estabaAbierta = (p_conexion.State & ConnectionState.Open) == ConnectionState.Open;
+            if (!estabaAbierta)
             {
                 Trace.WriteLine("Abriendo conexión con la base de datos...");
                 // A connection opened here is closed in the finally block, whatever the outcome.
@@ -76,7 +76,7 @@ namespace Dalrazo.Data
             }
             finally
             {
-                if (!esVolatil)
+                if (!estabaAbierta)
                 {
                     p_conexion.Close();
                     Trace.WriteLine("Se ha cerrado la conexión con la base de datos...");
@@ -115,8 +115,8 @@ namespace Dalrazo.Data
             if (p_consulta == null)
                 throw new ArgumentNullException(nameof(p_consulta));
 
-            bool esVolatil = (p_conexion.State & ConnectionState.Open) == ConnectionState.Open;
-            if (!esVolatil)
+            bool estabaAbierta = (p_conexion.State & ConnectionState.Open) == ConnectionState.Open;
+            if (!estabaAbierta)
             {
                 p_conexion.Open();
                 Trace.WriteLine("Abriendo conexión con la base de datos...");
@@ -145,7 +145,7 @@ namespace Dalrazo.Data
             }
             finally
             {
-                if (!esVolatil)
+                if (!estabaAbierta)
                 {
                     p_conexion.Close();
                     Trace.WriteLine("Se ha cerrado la conexión con la base de datos...");
