@@ -1,6 +1,5 @@
 using System;
 using System.Data;
-using System.Data.OleDb;
 
 namespace Dalrazo.Data.Conexiones
 {
@@ -12,7 +11,7 @@ namespace Dalrazo.Data.Conexiones
         /// </summary>
         public static IDbConnection ValidarConexionOraManagedDA(string p_usuario, string p_password, string p_bd)
         {
-            IDbConnection conexion = ConexionOracleManagedDataAccess.Conectar(p_usuario, p_password, p_bd, (Action<string>)null);
+            IDbConnection conexion = ConexionOracleManagedDataAccess.Conectar(p_usuario, p_password, p_bd, null);
             return conexion;
         }
     }
