@@ -155,7 +155,7 @@ namespace Dalrazo.Data.Bd.OleDb
 			Campo v_dataReader = v_enumerador.DefinirCampo("dataReader_", typeof(IDataReader), FieldAttributes.Private);
 
 			// Constructor	
-			Constructor v_constructor = new Constructor(MethodAttributes.FamANDAssem | MethodAttributes.Family | MethodAttributes.HideBySig, CallingConventions.Standard
+			Constructor v_constructor = new Constructor(MethodAttributes.Public | MethodAttributes.HideBySig, CallingConventions.Standard
 				, v_enumerador.builder
 				, p_parametros.Select(p_parametro => p_parametro.ParameterType).ToArray()
 				, p_this => Sentencia.Luego(
@@ -181,25 +181,25 @@ namespace Dalrazo.Data.Bd.OleDb
 			// The constructor is inserted before the methods that create new instances from it.
 			v_enumerador.Insertar(v_constructor);
 			// Propiedad Current
-			v_enumerador.Insertar(new Propiedad("Current", PropertyAttributes.None, new Metodo("get_Current", MethodAttributes.Private | MethodAttributes.Final | MethodAttributes.Virtual | MethodAttributes.HideBySig | MethodAttributes.VtableLayoutMask | MethodAttributes.SpecialName, typeof(object), DefinicionParametroMetodo.ParametrosVacios, p_this => Sentencia.Return(Expresion.Campo(p_this, v_current))).Sobrecarga(typeof(IEnumerator).GetProperty("Current").GetGetMethod())));
+			v_enumerador.Insertar(new Propiedad("Current", PropertyAttributes.None, new Metodo("get_Current", MethodAttributes.Private | MethodAttributes.Final | MethodAttributes.Virtual | MethodAttributes.HideBySig | MethodAttributes.NewSlot | MethodAttributes.SpecialName, typeof(object), DefinicionParametroMetodo.ParametrosVacios, p_this => Sentencia.Return(Expresion.Campo(p_this, v_current))).Sobrecarga(typeof(IEnumerator).GetProperty("Current").GetGetMethod())));
 			// Método Reset
-			v_enumerador.Insertar(new Metodo("Reset", MethodAttributes.FamANDAssem | MethodAttributes.Family | MethodAttributes.Final | MethodAttributes.Virtual | MethodAttributes.HideBySig | MethodAttributes.VtableLayoutMask, typeof(void), DefinicionParametroMetodo.ParametrosVacios, p_this => Sentencia.Luego(
+			v_enumerador.Insertar(new Metodo("Reset", MethodAttributes.Public | MethodAttributes.Final | MethodAttributes.Virtual | MethodAttributes.HideBySig | MethodAttributes.NewSlot, typeof(void), DefinicionParametroMetodo.ParametrosVacios, p_this => Sentencia.Luego(
 				Sentencia.Throw(Expresion.Instancia(typeof(NotSupportedException)))
 				, Sentencia.Return()
 			)));
 			// Propiedad Current de IEnumerator<TElemento>
-			v_enumerador.Insertar(new Propiedad("Current", PropertyAttributes.None, new Metodo("get_Current", MethodAttributes.Private | MethodAttributes.Final | MethodAttributes.Virtual | MethodAttributes.HideBySig | MethodAttributes.VtableLayoutMask | MethodAttributes.SpecialName, v_tipoElemento, DefinicionParametroMetodo.ParametrosVacios, p_this => Sentencia.Return(Expresion.Campo(p_this, v_current))).Sobrecarga(v_interfazEnumerador.GetProperty("Current").GetGetMethod())));
+			v_enumerador.Insertar(new Propiedad("Current", PropertyAttributes.None, new Metodo("get_Current", MethodAttributes.Private | MethodAttributes.Final | MethodAttributes.Virtual | MethodAttributes.HideBySig | MethodAttributes.NewSlot | MethodAttributes.SpecialName, v_tipoElemento, DefinicionParametroMetodo.ParametrosVacios, p_this => Sentencia.Return(Expresion.Campo(p_this, v_current))).Sobrecarga(v_interfazEnumerador.GetProperty("Current").GetGetMethod())));
 			// Método MoveNext
 			CrearMetodo__IEnumerator_MoveNext(p_tipos, p_nombreFuncion, p_tipoResultado, p_parametros, p_tipoElemento, v_enumerador, v_campos, v_estado, v_current, v_comando, v_dataReader, p_config);
 			// Método GetEnumerator
-			v_enumerador.Insertar(new Metodo("GetEnumerator", MethodAttributes.FamANDAssem | MethodAttributes.Family | MethodAttributes.Final | MethodAttributes.Virtual | MethodAttributes.HideBySig | MethodAttributes.VtableLayoutMask, typeof(IEnumerator), DefinicionParametroMetodo.ParametrosVacios, p_this => Sentencia.Luego(
+			v_enumerador.Insertar(new Metodo("GetEnumerator", MethodAttributes.Public | MethodAttributes.Final | MethodAttributes.Virtual | MethodAttributes.HideBySig | MethodAttributes.NewSlot, typeof(IEnumerator), DefinicionParametroMetodo.ParametrosVacios, p_this => Sentencia.Luego(
 				Sentencia.Throw(Expresion.Instancia(typeof(NotSupportedException)))
 				, Sentencia.Return()
 			)));
 			// Método GetEnumerator de IEnumerable<TElemento>
-			v_enumerador.Insertar(new Metodo("GetEnumerator", MethodAttributes.FamANDAssem | MethodAttributes.Family | MethodAttributes.Final | MethodAttributes.Virtual | MethodAttributes.HideBySig | MethodAttributes.VtableLayoutMask, v_interfazEnumerador, DefinicionParametroMetodo.ParametrosVacios, p_this => Sentencia.Return(Expresion.Instancia(v_constructor, v_campos.Select(p_campo => Expresion.Campo(p_this, p_campo)).ToArray()))).Sobrecarga(v_interfazEnumerable.GetMethod("GetEnumerator")));
+			v_enumerador.Insertar(new Metodo("GetEnumerator", MethodAttributes.Public | MethodAttributes.Final | MethodAttributes.Virtual | MethodAttributes.HideBySig | MethodAttributes.NewSlot, v_interfazEnumerador, DefinicionParametroMetodo.ParametrosVacios, p_this => Sentencia.Return(Expresion.Instancia(v_constructor, v_campos.Select(p_campo => Expresion.Campo(p_this, p_campo)).ToArray()))).Sobrecarga(v_interfazEnumerable.GetMethod("GetEnumerator")));
 			// Método Dispose
-			v_enumerador.Insertar(new Metodo("Dispose", MethodAttributes.FamANDAssem | MethodAttributes.Family | MethodAttributes.Final | MethodAttributes.Virtual | MethodAttributes.HideBySig | MethodAttributes.VtableLayoutMask, typeof(void), DefinicionParametroMetodo.ParametrosVacios, p_this => Sentencia.Luego(
+			v_enumerador.Insertar(new Metodo("Dispose", MethodAttributes.Public | MethodAttributes.Final | MethodAttributes.Virtual | MethodAttributes.HideBySig | MethodAttributes.NewSlot, typeof(void), DefinicionParametroMetodo.ParametrosVacios, p_this => Sentencia.Luego(
 				Sentencia.Luego(
 					Sentencia.Luego(
 						Sentencia.Si(Expresion.No(Expresion.Igual(Expresion.Campo(p_this, v_dataReader), Expresion.Nulo)), Sentencia.Luego(
@@ -243,7 +243,7 @@ namespace Dalrazo.Data.Bd.OleDb
 
 			// MoveNext executes the procedure lazily on its first call, so nothing touches the
 			// database until enumeration starts.
-			p_enumerador.Insertar(new Metodo("MoveNext", MethodAttributes.FamANDAssem | MethodAttributes.Family | MethodAttributes.Final | MethodAttributes.Virtual | MethodAttributes.HideBySig | MethodAttributes.VtableLayoutMask, typeof(bool), DefinicionParametroMetodo.ParametrosVacios, p_this => {
+			p_enumerador.Insertar(new Metodo("MoveNext", MethodAttributes.Public | MethodAttributes.Final | MethodAttributes.Virtual | MethodAttributes.HideBySig | MethodAttributes.NewSlot, typeof(bool), DefinicionParametroMetodo.ParametrosVacios, p_this => {
 				// Preparación del comando que llama al procedimiento almacenado
 				ISentencia v_preparacion = Sentencia.LuegoSi(
 					Sentencia.Luego(
@@ -377,7 +377,7 @@ namespace Dalrazo.Data.Bd.OleDb
 			// Field names prefix the property name with an underscore; two interfaces declaring
 			// the same property name would define duplicate fields.
 			Campo[] v_campos = v_propiedades.Select(p_propiedad => v_tipo.DefinirCampo("_" + p_propiedad.Name, p_propiedad.PropertyType, FieldAttributes.Private)).ToArray();
-			v_tipo.Insertar(new Constructor(MethodAttributes.FamANDAssem | MethodAttributes.Family | MethodAttributes.HideBySig | MethodAttributes.SpecialName | MethodAttributes.RTSpecialName, CallingConventions.HasThis
+			v_tipo.Insertar(new Constructor(MethodAttributes.Public | MethodAttributes.HideBySig | MethodAttributes.SpecialName | MethodAttributes.RTSpecialName, CallingConventions.HasThis
 				, v_tipo.builder
 				, v_propiedades.Select(p_propiedad => p_propiedad.PropertyType).ToArray()
 				, p_this => Sentencia.Luego(
@@ -389,7 +389,7 @@ namespace Dalrazo.Data.Bd.OleDb
 				)
 			));
 			// Each property getter only returns its field, so an element is read-only once built.
-			v_tipo.Insertar(v_propiedades.Zip(v_campos, (p_info, p_campo) => new { Nombre = p_info.Name, Campo = p_campo }).Select(p_par => new Propiedad(p_par.Nombre, PropertyAttributes.None, new Metodo("get_" + p_par.Nombre, MethodAttributes.FamANDAssem | MethodAttributes.Family | MethodAttributes.Final | MethodAttributes.Virtual | MethodAttributes.HideBySig | MethodAttributes.VtableLayoutMask | MethodAttributes.SpecialName, p_par.Campo.Tipo, DefinicionParametroMetodo.ParametrosVacios, p_this => Sentencia.Return(Expresion.Campo(p_this, p_par.Campo))))));
+			v_tipo.Insertar(v_propiedades.Zip(v_campos, (p_info, p_campo) => new { Nombre = p_info.Name, Campo = p_campo }).Select(p_par => new Propiedad(p_par.Nombre, PropertyAttributes.None, new Metodo("get_" + p_par.Nombre, MethodAttributes.Public | MethodAttributes.Final | MethodAttributes.Virtual | MethodAttributes.HideBySig | MethodAttributes.NewSlot | MethodAttributes.SpecialName, p_par.Campo.Tipo, DefinicionParametroMetodo.ParametrosVacios, p_this => Sentencia.Return(Expresion.Campo(p_this, p_par.Campo))))));
 		}
 		
 		// Método CrearMetodoEnumerableSql
@@ -451,7 +451,7 @@ namespace Dalrazo.Data.Bd.OleDb
 			Campo v_dataReader = v_enumerador.DefinirCampo("dataReader_", typeof(IDataReader), FieldAttributes.Private);
 			
 			// Constructor
-			Constructor v_constructor = new Constructor(MethodAttributes.FamANDAssem | MethodAttributes.Family | MethodAttributes.HideBySig, CallingConventions.Standard
+			Constructor v_constructor = new Constructor(MethodAttributes.Public | MethodAttributes.HideBySig, CallingConventions.Standard
 				, v_enumerador.builder
 				, p_parametros.Select(p_parametro => p_parametro.ParameterType).ToArray()
 				, p_this => Sentencia.Luego(
@@ -477,25 +477,25 @@ namespace Dalrazo.Data.Bd.OleDb
 			// The constructor is inserted before the methods that create new instances from it.
 			v_enumerador.Insertar(v_constructor);
 			// Propiedad Current
-			v_enumerador.Insertar(new Propiedad("Current", PropertyAttributes.None, new Metodo("get_Current", MethodAttributes.Private | MethodAttributes.Final | MethodAttributes.Virtual | MethodAttributes.HideBySig | MethodAttributes.VtableLayoutMask | MethodAttributes.SpecialName, typeof(object), DefinicionParametroMetodo.ParametrosVacios, p_this => Sentencia.Return(Expresion.Campo(p_this, v_current))).Sobrecarga(typeof(IEnumerator).GetProperty("Current").GetGetMethod())));
+			v_enumerador.Insertar(new Propiedad("Current", PropertyAttributes.None, new Metodo("get_Current", MethodAttributes.Private | MethodAttributes.Final | MethodAttributes.Virtual | MethodAttributes.HideBySig | MethodAttributes.NewSlot | MethodAttributes.SpecialName, typeof(object), DefinicionParametroMetodo.ParametrosVacios, p_this => Sentencia.Return(Expresion.Campo(p_this, v_current))).Sobrecarga(typeof(IEnumerator).GetProperty("Current").GetGetMethod())));
 			// Método Reset
-			v_enumerador.Insertar(new Metodo("Reset", MethodAttributes.FamANDAssem | MethodAttributes.Family | MethodAttributes.Final | MethodAttributes.Virtual | MethodAttributes.HideBySig | MethodAttributes.VtableLayoutMask, typeof(void), DefinicionParametroMetodo.ParametrosVacios, p_this => Sentencia.Luego(
+			v_enumerador.Insertar(new Metodo("Reset", MethodAttributes.Public | MethodAttributes.Final | MethodAttributes.Virtual | MethodAttributes.HideBySig | MethodAttributes.NewSlot, typeof(void), DefinicionParametroMetodo.ParametrosVacios, p_this => Sentencia.Luego(
 				Sentencia.Throw(Expresion.Instancia(typeof(NotSupportedException)))
 				, Sentencia.Return()
 			)));
 			// Propiedad Current de IEnumerator<TElemento>
-			v_enumerador.Insertar(new Propiedad("Current", PropertyAttributes.None, new Metodo("get_Current", MethodAttributes.Private | MethodAttributes.Final | MethodAttributes.Virtual | MethodAttributes.HideBySig | MethodAttributes.VtableLayoutMask | MethodAttributes.SpecialName, v_tipoElemento, DefinicionParametroMetodo.ParametrosVacios, p_this => Sentencia.Return(Expresion.Campo(p_this, v_current))).Sobrecarga(v_interfazEnumerador.GetProperty("Current").GetGetMethod())));
+			v_enumerador.Insertar(new Propiedad("Current", PropertyAttributes.None, new Metodo("get_Current", MethodAttributes.Private | MethodAttributes.Final | MethodAttributes.Virtual | MethodAttributes.HideBySig | MethodAttributes.NewSlot | MethodAttributes.SpecialName, v_tipoElemento, DefinicionParametroMetodo.ParametrosVacios, p_this => Sentencia.Return(Expresion.Campo(p_this, v_current))).Sobrecarga(v_interfazEnumerador.GetProperty("Current").GetGetMethod())));
 			// Método __IEnumerator_MoveNext
 			CrearMetodo__IEnumerator_MoveNextSql(p_tipos, p_nombreFuncion, p_tipoResultado, p_parametros, p_sql, p_tipoElemento, v_enumerador, v_campos, v_estado, v_current, v_comando, v_dataReader, p_config);
 			// Método GetEnumerator
-			v_enumerador.Insertar(new Metodo("GetEnumerator", MethodAttributes.FamANDAssem | MethodAttributes.Family | MethodAttributes.Final | MethodAttributes.Virtual | MethodAttributes.HideBySig | MethodAttributes.VtableLayoutMask, typeof(IEnumerator), DefinicionParametroMetodo.ParametrosVacios, p_this => Sentencia.Luego(
+			v_enumerador.Insertar(new Metodo("GetEnumerator", MethodAttributes.Public | MethodAttributes.Final | MethodAttributes.Virtual | MethodAttributes.HideBySig | MethodAttributes.NewSlot, typeof(IEnumerator), DefinicionParametroMetodo.ParametrosVacios, p_this => Sentencia.Luego(
 				Sentencia.Throw(Expresion.Instancia(typeof(NotSupportedException)))
 				, Sentencia.Return()
 			)));
 			// Método GetEnumerator de IEnumerable<TElemento>
-			v_enumerador.Insertar(new Metodo("GetEnumerator", MethodAttributes.FamANDAssem | MethodAttributes.Family | MethodAttributes.Final | MethodAttributes.Virtual | MethodAttributes.HideBySig | MethodAttributes.VtableLayoutMask, v_interfazEnumerador, DefinicionParametroMetodo.ParametrosVacios, p_this => Sentencia.Return(Expresion.Instancia(v_constructor, v_campos.Select(p_campo => Expresion.Campo(p_this, p_campo)).ToArray()))).Sobrecarga(v_interfazEnumerable.GetMethod("GetEnumerator")));
+			v_enumerador.Insertar(new Metodo("GetEnumerator", MethodAttributes.Public | MethodAttributes.Final | MethodAttributes.Virtual | MethodAttributes.HideBySig | MethodAttributes.NewSlot, v_interfazEnumerador, DefinicionParametroMetodo.ParametrosVacios, p_this => Sentencia.Return(Expresion.Instancia(v_constructor, v_campos.Select(p_campo => Expresion.Campo(p_this, p_campo)).ToArray()))).Sobrecarga(v_interfazEnumerable.GetMethod("GetEnumerator")));
 			// Método Dispose
-			v_enumerador.Insertar(new Metodo("Dispose", MethodAttributes.FamANDAssem | MethodAttributes.Family | MethodAttributes.Final | MethodAttributes.Virtual | MethodAttributes.HideBySig | MethodAttributes.VtableLayoutMask, typeof(void), DefinicionParametroMetodo.ParametrosVacios, p_this => Sentencia.Luego(
+			v_enumerador.Insertar(new Metodo("Dispose", MethodAttributes.Public | MethodAttributes.Final | MethodAttributes.Virtual | MethodAttributes.HideBySig | MethodAttributes.NewSlot, typeof(void), DefinicionParametroMetodo.ParametrosVacios, p_this => Sentencia.Luego(
 				Sentencia.Luego(
 					Sentencia.Luego(
 						Sentencia.Si(Expresion.No(Expresion.Igual(Expresion.Campo(p_this, v_dataReader), Expresion.Nulo)), Sentencia.Luego(
@@ -537,7 +537,7 @@ namespace Dalrazo.Data.Bd.OleDb
 
 			// Unlike the stored procedure path, reader and execution errors here propagate
 			// unwrapped.
-			p_enumerador.Insertar(new Metodo("MoveNext", MethodAttributes.FamANDAssem | MethodAttributes.Family | MethodAttributes.Final | MethodAttributes.Virtual | MethodAttributes.HideBySig | MethodAttributes.VtableLayoutMask, typeof(bool), DefinicionParametroMetodo.ParametrosVacios, p_this => {
+			p_enumerador.Insertar(new Metodo("MoveNext", MethodAttributes.Public | MethodAttributes.Final | MethodAttributes.Virtual | MethodAttributes.HideBySig | MethodAttributes.NewSlot, typeof(bool), DefinicionParametroMetodo.ParametrosVacios, p_this => {
 				// Preparación del comando con la sentencia sql
 				ISentencia v_preparacion = Sentencia.Luego(
 					Sentencia.Luego(

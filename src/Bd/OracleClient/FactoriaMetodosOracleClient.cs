@@ -164,7 +164,7 @@ namespace Dalrazo.Data.Bd.OracleClient
             var v_dataReader = v_enumerador.DefinirCampo("dataReader_", typeof(IDataReader), FieldAttributes.Private);
 
             var v_constructor = new Constructor(
-                MethodAttributes.FamANDAssem | MethodAttributes.Family | MethodAttributes.HideBySig,
+                MethodAttributes.Public | MethodAttributes.HideBySig,
                 CallingConventions.Standard,
                 v_enumerador.builder,
                 p_parametros.Select(p_parametro => p_parametro.ParameterType).ToArray(),
@@ -196,7 +196,7 @@ namespace Dalrazo.Data.Bd.OracleClient
                 new Propiedad("Current", System.Reflection.PropertyAttributes.None,
                     new Metodo(
                             "get_Current",
-                            MethodAttributes.Private | MethodAttributes.Final | MethodAttributes.HideBySig | MethodAttributes.SpecialName | MethodAttributes.Virtual | MethodAttributes.VtableLayoutMask,
+                            MethodAttributes.Private | MethodAttributes.Final | MethodAttributes.HideBySig | MethodAttributes.SpecialName | MethodAttributes.Virtual | MethodAttributes.NewSlot,
                             typeof(object),
                             DefinicionParametroMetodo.ParametrosVacios,
                             p_this =>
@@ -207,7 +207,7 @@ namespace Dalrazo.Data.Bd.OracleClient
             // throws NotSupportedException.
             v_enumerador.Insertar(
                 new Metodo("Reset",
-                    MethodAttributes.FamANDAssem | MethodAttributes.Family | MethodAttributes.HideBySig | MethodAttributes.Final | MethodAttributes.Virtual | MethodAttributes.VtableLayoutMask,
+                    MethodAttributes.Public | MethodAttributes.HideBySig | MethodAttributes.Final | MethodAttributes.Virtual | MethodAttributes.NewSlot,
                     typeof(void),
                     DefinicionParametroMetodo.ParametrosVacios,
                     p_this =>
@@ -221,7 +221,7 @@ namespace Dalrazo.Data.Bd.OracleClient
                 new Propiedad("Current", System.Reflection.PropertyAttributes.None,
                     new Metodo(
                             "get_Current",
-                            MethodAttributes.Private | MethodAttributes.Final | MethodAttributes.HideBySig | MethodAttributes.SpecialName | MethodAttributes.Virtual | MethodAttributes.VtableLayoutMask,
+                            MethodAttributes.Private | MethodAttributes.Final | MethodAttributes.HideBySig | MethodAttributes.SpecialName | MethodAttributes.Virtual | MethodAttributes.NewSlot,
                             v_tipoObjeto,
                             DefinicionParametroMetodo.ParametrosVacios,
                             p_this =>
@@ -234,7 +234,7 @@ namespace Dalrazo.Data.Bd.OracleClient
             // non-generic foreach or casts to IEnumerable fail.
             v_enumerador.Insertar(
                 new Metodo("GetEnumerator",
-                    MethodAttributes.FamANDAssem | MethodAttributes.Family | MethodAttributes.HideBySig | MethodAttributes.Final | MethodAttributes.Virtual | MethodAttributes.VtableLayoutMask,
+                    MethodAttributes.Public | MethodAttributes.HideBySig | MethodAttributes.Final | MethodAttributes.Virtual | MethodAttributes.NewSlot,
                     typeof(System.Collections.IEnumerator),
                     DefinicionParametroMetodo.ParametrosVacios,
                     p_this =>
@@ -249,7 +249,7 @@ namespace Dalrazo.Data.Bd.OracleClient
             // same transaction.
             v_enumerador.Insertar(
                 new Metodo("GetEnumerator",
-                    MethodAttributes.FamANDAssem | MethodAttributes.Family | MethodAttributes.HideBySig | MethodAttributes.Final | MethodAttributes.Virtual | MethodAttributes.VtableLayoutMask,
+                    MethodAttributes.Public | MethodAttributes.HideBySig | MethodAttributes.Final | MethodAttributes.Virtual | MethodAttributes.NewSlot,
                     v_interfazEnumerator,
                     DefinicionParametroMetodo.ParametrosVacios,
                     p_this =>
@@ -262,7 +262,7 @@ namespace Dalrazo.Data.Bd.OracleClient
             // line again.
             v_enumerador.Insertar(
                 new Metodo("Dispose",
-                    MethodAttributes.FamANDAssem | MethodAttributes.Family | MethodAttributes.HideBySig | MethodAttributes.Final | MethodAttributes.Virtual | MethodAttributes.VtableLayoutMask,
+                    MethodAttributes.Public | MethodAttributes.HideBySig | MethodAttributes.Final | MethodAttributes.Virtual | MethodAttributes.NewSlot,
                     typeof(void),
                     DefinicionParametroMetodo.ParametrosVacios,
                     p_this =>
@@ -325,7 +325,7 @@ namespace Dalrazo.Data.Bd.OracleClient
 
             p_enumerador.Insertar(
                 new Metodo("MoveNext",
-                    MethodAttributes.FamANDAssem | MethodAttributes.Family | MethodAttributes.HideBySig | MethodAttributes.Final | MethodAttributes.Virtual | MethodAttributes.VtableLayoutMask,
+                    MethodAttributes.Public | MethodAttributes.HideBySig | MethodAttributes.Final | MethodAttributes.Virtual | MethodAttributes.NewSlot,
                     typeof(bool),
                     DefinicionParametroMetodo.ParametrosVacios,
                     p_this =>
@@ -450,7 +450,7 @@ namespace Dalrazo.Data.Bd.OracleClient
             var v_campos = v_propiedades.Select(p_propiedad => v_tipo.DefinirCampo("_" + p_propiedad.Name, p_propiedad.PropertyType, FieldAttributes.Private)).ToArray();
 
             v_tipo.Insertar(new Constructor(
-                    MethodAttributes.FamANDAssem | MethodAttributes.Family | MethodAttributes.HideBySig | MethodAttributes.SpecialName | MethodAttributes.RTSpecialName,
+                    MethodAttributes.Public | MethodAttributes.HideBySig | MethodAttributes.SpecialName | MethodAttributes.RTSpecialName,
                     CallingConventions.HasThis,
                     v_tipo.builder,
                     v_propiedades.Select(p_propiedad => p_propiedad.PropertyType).ToArray(),
@@ -469,7 +469,7 @@ namespace Dalrazo.Data.Bd.OracleClient
                 v_propiedades.Zip(v_campos, (p_info, p_campo) => new { Nombre = p_info.Name, Campo = p_campo }).Select(p_par =>
                     new Propiedad(p_par.Nombre, System.Reflection.PropertyAttributes.None,
                         new Metodo("get_" + p_par.Nombre,
-                            MethodAttributes.FamANDAssem | MethodAttributes.Family | MethodAttributes.HideBySig | MethodAttributes.Final | MethodAttributes.Virtual | MethodAttributes.VtableLayoutMask | MethodAttributes.SpecialName,
+                            MethodAttributes.Public | MethodAttributes.HideBySig | MethodAttributes.Final | MethodAttributes.Virtual | MethodAttributes.NewSlot | MethodAttributes.SpecialName,
                             p_par.Campo.Tipo,
                             DefinicionParametroMetodo.ParametrosVacios,
                             p_this => Sentencia.Return(Expresion.Campo(p_this, p_par.Campo)))))
@@ -549,7 +549,7 @@ namespace Dalrazo.Data.Bd.OracleClient
             var v_dataReader = v_enumerador.DefinirCampo("dataReader_", typeof(IDataReader), FieldAttributes.Private);
 
             var v_constructor = new Constructor(
-                MethodAttributes.FamANDAssem | MethodAttributes.Family | MethodAttributes.HideBySig,
+                MethodAttributes.Public | MethodAttributes.HideBySig,
                 CallingConventions.Standard,
                 v_enumerador.builder,
                 p_parametros.Select(p_parametro => p_parametro.ParameterType).ToArray(),
@@ -579,7 +579,7 @@ namespace Dalrazo.Data.Bd.OracleClient
                 new Propiedad("Current", System.Reflection.PropertyAttributes.None,
                     new Metodo(
                             "get_Current",
-                            MethodAttributes.Private | MethodAttributes.Final | MethodAttributes.HideBySig | MethodAttributes.SpecialName | MethodAttributes.Virtual | MethodAttributes.VtableLayoutMask,
+                            MethodAttributes.Private | MethodAttributes.Final | MethodAttributes.HideBySig | MethodAttributes.SpecialName | MethodAttributes.Virtual | MethodAttributes.NewSlot,
                             typeof(object),
                             DefinicionParametroMetodo.ParametrosVacios,
                             p_this =>
@@ -588,7 +588,7 @@ namespace Dalrazo.Data.Bd.OracleClient
 
             v_enumerador.Insertar(
                 new Metodo("Reset",
-                    MethodAttributes.FamANDAssem | MethodAttributes.Family | MethodAttributes.HideBySig | MethodAttributes.Final | MethodAttributes.Virtual | MethodAttributes.VtableLayoutMask,
+                    MethodAttributes.Public | MethodAttributes.HideBySig | MethodAttributes.Final | MethodAttributes.Virtual | MethodAttributes.NewSlot,
                     typeof(void),
                     DefinicionParametroMetodo.ParametrosVacios,
                     p_this =>
@@ -602,7 +602,7 @@ namespace Dalrazo.Data.Bd.OracleClient
                 new Propiedad("Current", System.Reflection.PropertyAttributes.None,
                     new Metodo(
                             "get_Current",
-                            MethodAttributes.Private | MethodAttributes.Final | MethodAttributes.HideBySig | MethodAttributes.SpecialName | MethodAttributes.Virtual | MethodAttributes.VtableLayoutMask,
+                            MethodAttributes.Private | MethodAttributes.Final | MethodAttributes.HideBySig | MethodAttributes.SpecialName | MethodAttributes.Virtual | MethodAttributes.NewSlot,
                             v_tipoObjeto,
                             DefinicionParametroMetodo.ParametrosVacios,
                             p_this =>
@@ -613,7 +613,7 @@ namespace Dalrazo.Data.Bd.OracleClient
 
             v_enumerador.Insertar(
                 new Metodo("GetEnumerator",
-                    MethodAttributes.FamANDAssem | MethodAttributes.Family | MethodAttributes.HideBySig | MethodAttributes.Final | MethodAttributes.Virtual | MethodAttributes.VtableLayoutMask,
+                    MethodAttributes.Public | MethodAttributes.HideBySig | MethodAttributes.Final | MethodAttributes.Virtual | MethodAttributes.NewSlot,
                     typeof(System.Collections.IEnumerator),
                     DefinicionParametroMetodo.ParametrosVacios,
                     p_this =>
@@ -627,7 +627,7 @@ namespace Dalrazo.Data.Bd.OracleClient
             // arguments.
             v_enumerador.Insertar(
                 new Metodo("GetEnumerator",
-                    MethodAttributes.FamANDAssem | MethodAttributes.Family | MethodAttributes.HideBySig | MethodAttributes.Final | MethodAttributes.Virtual | MethodAttributes.VtableLayoutMask,
+                    MethodAttributes.Public | MethodAttributes.HideBySig | MethodAttributes.Final | MethodAttributes.Virtual | MethodAttributes.NewSlot,
                     v_interfazEnumerator,
                     DefinicionParametroMetodo.ParametrosVacios,
                     p_this =>
@@ -639,7 +639,7 @@ namespace Dalrazo.Data.Bd.OracleClient
             // so that repeated calls are harmless.
             v_enumerador.Insertar(
                 new Metodo("Dispose",
-                    MethodAttributes.FamANDAssem | MethodAttributes.Family | MethodAttributes.HideBySig | MethodAttributes.Final | MethodAttributes.Virtual | MethodAttributes.VtableLayoutMask,
+                    MethodAttributes.Public | MethodAttributes.HideBySig | MethodAttributes.Final | MethodAttributes.Virtual | MethodAttributes.NewSlot,
                     typeof(void),
                     DefinicionParametroMetodo.ParametrosVacios,
                     p_this =>
@@ -687,7 +687,7 @@ namespace Dalrazo.Data.Bd.OracleClient
 
             p_enumerador.Insertar(
                 new Metodo("MoveNext",
-                    MethodAttributes.FamANDAssem | MethodAttributes.Family | MethodAttributes.HideBySig | MethodAttributes.Final | MethodAttributes.Virtual | MethodAttributes.VtableLayoutMask,
+                    MethodAttributes.Public | MethodAttributes.HideBySig | MethodAttributes.Final | MethodAttributes.Virtual | MethodAttributes.NewSlot,
                     typeof(bool),
                     DefinicionParametroMetodo.ParametrosVacios,
                     p_this =>
