@@ -10,7 +10,6 @@ using System.Collections;
 using System.Diagnostics;
 using System.Globalization;
 using System.Runtime.InteropServices;
-using Dataset = System.Data;
 using Oracle.ManagedDataAccess.Client;
 
 namespace Dalrazo.Data.Bd.OracleClient
@@ -944,14 +943,14 @@ namespace Dalrazo.Data.Bd.OracleClient
         /// Maps the flag-style direction to ADO.NET. Both flags together give InputOutput, and so
         /// does any other value, including no flags at all.
         /// </summary>
-        private static Dataset.ParameterDirection ObtenerDireccionParametroBd(IParametro p_parametro)
+        private static ParameterDirection ObtenerDireccionParametroBd(IParametro p_parametro)
         {
             switch (p_parametro.Direccion)
             {
-                case Expresiones.Direccion.Entrada: return Dataset.ParameterDirection.Input;
-                case Expresiones.Direccion.Salida: return Dataset.ParameterDirection.Output;
-                case Expresiones.Direccion.Entrada | Expresiones.Direccion.Salida: return Dataset.ParameterDirection.InputOutput;
-                default: return Dataset.ParameterDirection.InputOutput;
+                case Expresiones.Direccion.Entrada: return ParameterDirection.Input;
+                case Expresiones.Direccion.Salida: return ParameterDirection.Output;
+                case Expresiones.Direccion.Entrada | Expresiones.Direccion.Salida: return ParameterDirection.InputOutput;
+                default: return ParameterDirection.InputOutput;
             }
         }
 
